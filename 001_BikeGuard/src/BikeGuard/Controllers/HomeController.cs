@@ -3,7 +3,6 @@ using System.Resources;
 using System.Web.Mvc;
 using System.Web.Security;
 using BikeGuard.Core;
-using BikeGuard.Core.Exports;
 using BikeGuard.Core.Security;
 using BikeGuard.Models;
 using System.Net.Mail;

@@ -94,7 +94,8 @@ namespace BikeGuard.Models.Admin
                     IDType = GetBikeType(name).ID.Value,
 
                     Note = string.Format(ViewRes.Texts.RestoreFromVelsavia, DateTime.Now),
-                    RegDate = p.DateReg
+                    RegDate = p.DateReg,
+                    ImgManager = Helper.Container.Resolve<IImageManager>()
                 };
                 List<byte[]> photos = new List<byte[]>();
 

@@ -4,6 +4,7 @@ using System.Web;
 using BikeGuard.Core.Database;
 using log4net;
 using log4net.Config;
+using BikeGuard.Core;
 
 namespace BikeGuard
 {

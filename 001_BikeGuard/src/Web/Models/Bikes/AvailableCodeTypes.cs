@@ -1,6 +1,5 @@
 using BikeGuard.Core;
 using BikeGuard.Core.Database;
-using BikeGuard.Models.CodeType;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,7 +122,7 @@ namespace BikeGuard.Models.Bikes
 
                 var exist = db.AvailableCodeTypes.SingleOrDefault(p => p.CodeType == this.Code && p.CodeMicroPoint == this.CodeMicro);
                 if (exist != null && (this.ID == null || exist.IDAvailableCodeType != this.ID))
-                    throw new BikeGuard.Core.ExceptionValidate(Velsavia.DTO.ViewRes.Texts.err_validate_codemicro_uk);
+                    throw new BikeGuard.Core.ExceptionValidate(ViewRes.Texts.err_validate_codemicro_uk);
 
 
                 data.CodeType = this.Code;
@@ -143,7 +142,7 @@ namespace BikeGuard.Models.Bikes
                 if (obj != null)
                 {
                     if (db.Bikes.Any(p => p.CodeType == obj.CodeType && p.CodeMicroPoint == obj.CodeMicroPoint))
-                        throw new BikeGuard.Core.ExceptionValidate(Velsavia.DTO.ViewRes.Texts.err_validate_microcode_exists_delete);
+                        throw new BikeGuard.Core.ExceptionValidate(ViewRes.Texts.err_validate_microcode_exists_delete);
 
                     db.AvailableCodeTypes.Remove(obj);
                     db.SaveChanges();

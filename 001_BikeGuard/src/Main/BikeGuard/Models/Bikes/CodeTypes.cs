@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Data;
+using BikeGuard.Core;
 
 namespace BikeGuard.Models.Bikes
 {

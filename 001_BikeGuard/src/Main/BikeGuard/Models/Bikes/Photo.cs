@@ -2,6 +2,7 @@ using BikeGuard.Core.Database;
 using System.Web;
 using System.ComponentModel.DataAnnotations;
 using System;
+using BikeGuard.Core;
 
 namespace BikeGuard.Models.Bikes
 {

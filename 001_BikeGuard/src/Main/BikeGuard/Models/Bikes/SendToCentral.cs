@@ -88,7 +88,7 @@ namespace BikeGuard.Models.Bikes
                         State = ((Bikes.BikeStates)bike.IDBikeState).ToString()
                     };
 
-                    if (Helper.Settings.SyncPhoto != BikeGuard.Core.Setting.SyncPhotoType.NoSend)
+                    if (Helper.Settings.SyncPhoto != BikeGuard.Core.Setting.SyncPhotoType.None)
                     {
                         var photos = imageManager.LoadForSync(bike.IDBike, db); // zjistime data fotky
                         if (photos.Any())

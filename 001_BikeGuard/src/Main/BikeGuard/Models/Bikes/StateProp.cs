@@ -1,6 +1,7 @@
 using BikeGuard.Core.Database;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using BikeGuard.Core;
 
 namespace BikeGuard.Models.Bikes
 {

@@ -369,9 +369,9 @@ namespace BikeGuard.Models.Bikes
 
 						var state = db.StateProps.SingleOrDefault(p => p.IDBike == result.ID);
 						if (state != null)
-							result.m_stateProperties = new Owners.StateProp(state);
+							result.m_stateProperties = new StateProp(state);
 						else
-							result.m_stateProperties = new Owners.StateProp();
+							result.m_stateProperties = new StateProp();
 					}
 				}
 				return result;
@@ -478,9 +478,9 @@ namespace BikeGuard.Models.Bikes
 					{
 						var foundState = db.StateProps.SingleOrDefault(p => p.IDBike == this.ID);
 						if (foundState != null)
-							m_stateProperties = new Owners.StateProp(foundState);
+							m_stateProperties = new StateProp(foundState);
 						else
-							m_stateProperties = new Owners.StateProp();
+							m_stateProperties = new StateProp();
 					}
 					return m_stateProperties;
 				}
@@ -622,9 +622,9 @@ namespace BikeGuard.Models.Bikes
 
 						var state = db.StateProps.SingleOrDefault(p => p.IDBike == result.ID);
 						if (state != null)
-							result.m_stateProperties = new Owners.StateProp(state);
+							result.m_stateProperties = new StateProp(state);
 						else
-							result.m_stateProperties = new Owners.StateProp();
+							result.m_stateProperties = new StateProp();
 					}
 				}
 				return result;

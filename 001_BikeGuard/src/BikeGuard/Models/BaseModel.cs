@@ -1,0 +1,6 @@
+namespace BikeGuard.Models
+{
+    public abstract class BaseModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace BikeGuard.Services
+{
+    public abstract class ModelServiceBase
+    {
+    }
+}

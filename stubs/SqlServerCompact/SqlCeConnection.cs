@@ -1,0 +1,71 @@
+// Stand-in for SQL Server Compact 4.0's ADO.NET classes (System.Data.SqlServerCe), which cannot be had here.
+// The connection hands every call on to SQLite (System.Data.SQLite).
+using System.Data;
+using System.Data.SQLite;
+
+namespace System.Data.SqlServerCe
+{
+    public class SqlCeConnection : IDisposable
+    {
+        private readonly SQLiteConnection m_connection;
+
+        public SqlCeConnection(string connectionString)
+        {
+            m_connection = new SQLiteConnection(connectionString);
+        }
+
+        public ConnectionState State
+        {
+            get { return m_connection.State; }
+        }
+
+        public void Open()
+        {
+            m_connection.Open();
+        }
+
+        public void Close()
+        {
+            m_connection.Close();
+        }
+
+        public SQLiteCommand CreateCommand()
+        {
+            return m_connection.CreateCommand();
+        }
+
+        public void Dispose()
+        {
+            m_connection.Dispose();
+        }
+    }
+
+    public class SqlCeConnectionStringBuilder
+    {
+        private const int PageSize = 4096;
+        private readonly SQLiteConnectionStringBuilder m_builder;
+
+        public SqlCeConnectionStringBuilder(string connectionString)
+        {
+            m_builder = new SQLiteConnectionStringBuilder(connectionString);
+        }
+
+        /// <summary>
+        /// Largest size of the database in MB
+        /// </summary>
+        public int MaxDatabaseSize
+        {
+            get { return (int)((long)m_builder.MaxPageCount * PageSize / (1024 * 1024)); }
+            set
+            {
+                m_builder.PageSize = PageSize;
+                m_builder.MaxPageCount = (int)((long)value * 1024 * 1024 / PageSize);
+            }
+        }
+
+        public string ConnectionString
+        {
+            get { return m_builder.ConnectionString; }
+        }
+    }
+}
