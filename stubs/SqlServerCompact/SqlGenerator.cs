@@ -1,0 +1,685 @@
+// Part of the SQL Server Compact EF provider stand-in: turns Entity Framework command trees into SQLite SQL.
+// Each relational node becomes a nested SELECT whose columns get unique names (c1, c2, ...); a shape maps the
+// properties of the node's element (entity, row or nested rows of a join) to those columns.
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Data.Entity.Core.Common.CommandTrees;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace System.Data.Entity.SqlServerCompact
+{
+    internal sealed class SqlGenerator
+    {
+        private sealed class Shape
+        {
+            public string Column;
+            public readonly List<string> Names = new List<string>();
+            public readonly Dictionary<string, Shape> Members = new Dictionary<string, Shape>();
+
+            public void Add(string name, Shape member)
+            {
+                Names.Add(name);
+                Members[name] = member;
+            }
+
+            public IEnumerable<string> Leaves()
+            {
+                return Column != null ? new[] { Column } : Names.SelectMany(p => Members[p].Leaves());
+            }
+        }
+
+        /// <summary>Variable bound to an input: its alias (null for the target table of DML) and shape</summary>
+        private sealed class Binding
+        {
+            public string Alias;
+            public Shape Shape;
+
+            public string Column(Shape leaf)
+            {
+                return Alias == null ? Quote(leaf.Column) : Alias + "." + leaf.Column;
+            }
+        }
+
+        private sealed class Rel
+        {
+            public string Sql;
+            public Shape Shape;
+            public List<string> Order = new List<string>();
+        }
+
+        private readonly DbCommand m_command;
+        private readonly Dictionary<string, Binding> m_vars = new Dictionary<string, Binding>();
+        private int m_columns;
+        private int m_aliases;
+
+        public SqlGenerator(DbCommand command)
+        {
+            m_command = command;
+        }
+
+        public void Generate(DbCommandTree tree)
+        {
+            foreach (var p in tree.Parameters)
+                AddParameter(p.Key, p.Value, null);
+
+            var query = tree as DbQueryCommandTree;
+            if (query != null)
+            {
+                m_command.CommandText = Translate(query.Query).Sql;
+                return;
+            }
+
+            var insert = tree as DbInsertCommandTree;
+            if (insert != null)
+            {
+                var table = BindTable(insert.Target);
+                var sets = insert.SetClauses.Cast<DbSetClause>().ToList();
+                m_command.CommandText = sets.Count == 0
+                    ? "INSERT INTO " + table + " DEFAULT VALUES;"
+                    : "INSERT INTO " + table + " (" + string.Join(", ", sets.Select(p => Scalar(p.Property))) + ") VALUES ("
+                      + string.Join(", ", sets.Select(p => Value(p.Value))) + ");";
+                if (insert.Returning != null)
+                    m_command.CommandText += Returning(insert.Returning, table, "rowid = last_insert_rowid()");
+                return;
+            }
+
+            var update = tree as DbUpdateCommandTree;
+            if (update != null)
+            {
+                var table = BindTable(update.Target);
+                var sets = update.SetClauses.Cast<DbSetClause>().ToList();
+                var where = Scalar(update.Predicate);
+                var key = Quote(((EntityType)update.Target.VariableType.EdmType).KeyMembers[0].Name);
+                var assign = sets.Count == 0
+                    ? key + " = " + key
+                    : string.Join(", ", sets.Select(p => Scalar(p.Property) + " = " + Value(p.Value)));
+                m_command.CommandText = "UPDATE " + table + " SET " + assign + " WHERE " + where + ";";
+                if (update.Returning != null)
+                    m_command.CommandText += Returning(update.Returning, table, "changes() > 0 AND " + where);
+                return;
+            }
+
+            var delete = tree as DbDeleteCommandTree;
+            if (delete != null)
+            {
+                var table = BindTable(delete.Target);
+                m_command.CommandText = "DELETE FROM " + table + " WHERE " + Scalar(delete.Predicate) + ";";
+                return;
+            }
+
+            throw new NotSupportedException("SQL Server Compact stand-in: " + tree.CommandTreeKind);
+        }
+
+        #region DML
+
+        private string BindTable(DbExpressionBinding target)
+        {
+            var set = (EntitySet)((DbScanExpression)target.Expression).Target;
+            var shape = new Shape();
+            foreach (var p in set.ElementType.Properties)
+                shape.Add(p.Name, new Shape { Column = p.Name });
+            m_vars[target.VariableName] = new Binding { Shape = shape };
+            return Quote(set.Table ?? set.Name);
+        }
+
+        private string Returning(DbExpression returning, string table, string where)
+        {
+            var row = (DbNewInstanceExpression)returning;
+            var props = Properties(row.ResultType.EdmType);
+            var cols = row.Arguments.Select((p, i) => Scalar(p) + " AS " + Quote(props[i].Name));
+            return " SELECT " + string.Join(", ", cols) + " FROM " + table + " WHERE " + where + ";";
+        }
+
+        private string Value(DbExpression value)
+        {
+            var constant = value as DbConstantExpression;
+            if (constant == null)
+                return Scalar(value);
+            var name = "p" + m_command.Parameters.Count;
+            AddParameter(name, constant.ResultType, constant.Value);
+            return "@" + name;
+        }
+
+        private void AddParameter(string name, TypeUsage type, object value)
+        {
+            var parameter = m_command.CreateParameter();
+            parameter.ParameterName = name;
+            var primitive = type.EdmType as PrimitiveType;
+            if (primitive != null)
+                parameter.DbType = DbTypeOf(primitive.PrimitiveTypeKind);
+            parameter.Value = value ?? DBNull.Value;
+            m_command.Parameters.Add(parameter);
+        }
+
+        private static DbType DbTypeOf(PrimitiveTypeKind kind)
+        {
+            switch (kind)
+            {
+                case PrimitiveTypeKind.Binary: return DbType.Binary;
+                case PrimitiveTypeKind.Boolean: return DbType.Boolean;
+                case PrimitiveTypeKind.Byte: return DbType.Byte;
+                case PrimitiveTypeKind.DateTime: return DbType.DateTime;
+                case PrimitiveTypeKind.Decimal: return DbType.Decimal;
+                case PrimitiveTypeKind.Double: return DbType.Double;
+                case PrimitiveTypeKind.Guid: return DbType.Guid;
+                case PrimitiveTypeKind.Single: return DbType.Single;
+                case PrimitiveTypeKind.Int16: return DbType.Int16;
+                case PrimitiveTypeKind.Int32: return DbType.Int32;
+                case PrimitiveTypeKind.Int64: return DbType.Int64;
+                default: return DbType.String;
+            }
+        }
+
+        #endregion
+
+        #region Relational nodes
+
+        private Rel Translate(DbExpression e)
+        {
+            switch (e.ExpressionKind)
+            {
+                case DbExpressionKind.Scan:
+                {
+                    var set = (EntitySet)((DbScanExpression)e).Target;
+                    var shape = new Shape();
+                    var cols = new List<string>();
+                    foreach (var p in set.ElementType.Properties)
+                    {
+                        var c = NewColumn();
+                        cols.Add(Quote(p.Name) + " AS " + c);
+                        shape.Add(p.Name, new Shape { Column = c });
+                    }
+                    return new Rel { Sql = "SELECT " + string.Join(", ", cols) + " FROM " + Quote(set.Table ?? set.Name), Shape = shape };
+                }
+                case DbExpressionKind.Filter:
+                {
+                    var filter = (DbFilterExpression)e;
+                    var input = Bind(filter.Input);
+                    var a = m_vars[filter.Input.VariableName].Alias;
+                    return new Rel
+                    {
+                        Sql = "SELECT " + a + ".* FROM (" + input.Sql + ") AS " + a + " WHERE " + Scalar(filter.Predicate) + OrderBy(input, a),
+                        Shape = input.Shape,
+                        Order = input.Order,
+                    };
+                }
+                case DbExpressionKind.Project:
+                {
+                    var project = (DbProjectExpression)e;
+                    var input = Bind(project.Input);
+                    var a = m_vars[project.Input.VariableName].Alias;
+                    var cols = new List<KeyValuePair<string, string>>();
+                    var shape = Flatten(project.Projection, cols);
+                    var order = new List<string>();
+                    foreach (var o in input.Order)
+                    {
+                        var parts = o.Split(' ');
+                        var col = cols.FirstOrDefault(p => p.Key == a + "." + parts[0]);
+                        if (col.Value == null)
+                            break;
+                        order.Add(col.Value + " " + parts[1]);
+                    }
+                    return new Rel
+                    {
+                        Sql = "SELECT " + Columns(cols) + " FROM (" + input.Sql + ") AS " + a + OrderBy(input, a),
+                        Shape = shape,
+                        Order = order,
+                    };
+                }
+                case DbExpressionKind.InnerJoin:
+                case DbExpressionKind.LeftOuterJoin:
+                case DbExpressionKind.FullOuterJoin:
+                {
+                    var join = (DbJoinExpression)e;
+                    var kind = e.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " : e.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT OUTER JOIN " : " FULL OUTER JOIN ";
+                    return Join(new[] { join.Left, join.Right }, kind, join.JoinCondition);
+                }
+                case DbExpressionKind.CrossJoin:
+                    return Join(((DbCrossJoinExpression)e).Inputs, " CROSS JOIN ", null);
+                case DbExpressionKind.GroupBy:
+                {
+                    var group = (DbGroupByExpression)e;
+                    var input = Translate(group.Input.Expression);
+                    var a = NewAlias();
+                    var binding = new Binding { Alias = a, Shape = input.Shape };
+                    m_vars[group.Input.VariableName] = binding;
+                    m_vars[group.Input.GroupVariableName] = binding;
+                    var props = Properties(((CollectionType)e.ResultType.EdmType).TypeUsage.EdmType);
+                    var keys = group.Keys.Select(Scalar).ToList();
+                    var values = keys.Concat(group.Aggregates.Select(Aggregate)).ToList();
+                    var shape = new Shape();
+                    var cols = new List<KeyValuePair<string, string>>();
+                    for (int i = 0; i < values.Count; i++)
+                    {
+                        var c = NewColumn();
+                        cols.Add(new KeyValuePair<string, string>(values[i], c));
+                        shape.Add(props[i].Name, new Shape { Column = c });
+                    }
+                    return new Rel
+                    {
+                        Sql = "SELECT " + Columns(cols) + " FROM (" + input.Sql + ") AS " + a + (keys.Count > 0 ? " GROUP BY " + string.Join(", ", keys) : ""),
+                        Shape = shape,
+                    };
+                }
+                case DbExpressionKind.Sort:
+                {
+                    var sort = (DbSortExpression)e;
+                    return Sorted(sort.Input, sort.SortOrder, null);
+                }
+                case DbExpressionKind.Skip:
+                {
+                    var skip = (DbSkipExpression)e;
+                    return Sorted(skip.Input, skip.SortOrder, " LIMIT -1 OFFSET " + Scalar(skip.Count));
+                }
+                case DbExpressionKind.Limit:
+                {
+                    var limit = (DbLimitExpression)e;
+                    var input = Translate(limit.Argument);
+                    var a = NewAlias();
+                    return new Rel
+                    {
+                        Sql = "SELECT " + a + ".* FROM (" + input.Sql + ") AS " + a + OrderBy(input, a) + " LIMIT " + Scalar(limit.Limit),
+                        Shape = input.Shape,
+                        Order = input.Order,
+                    };
+                }
+                case DbExpressionKind.Distinct:
+                {
+                    var input = Translate(((DbDistinctExpression)e).Argument);
+                    var a = NewAlias();
+                    return new Rel
+                    {
+                        Sql = "SELECT DISTINCT " + a + ".* FROM (" + input.Sql + ") AS " + a + OrderBy(input, a),
+                        Shape = input.Shape,
+                        Order = input.Order,
+                    };
+                }
+                case DbExpressionKind.UnionAll:
+                case DbExpressionKind.Intersect:
+                case DbExpressionKind.Except:
+                {
+                    var binary = (DbBinaryExpression)e;
+                    var left = Translate(binary.Left);
+                    var right = Translate(binary.Right);
+                    var op = e.ExpressionKind == DbExpressionKind.UnionAll ? " UNION ALL " : e.ExpressionKind == DbExpressionKind.Intersect ? " INTERSECT " : " EXCEPT ";
+                    string la = NewAlias(), ra = NewAlias();
+                    return new Rel
+                    {
+                        Sql = "SELECT " + string.Join(", ", left.Shape.Leaves().Select(p => la + "." + p)) + " FROM (" + left.Sql + ") AS " + la + op
+                              + "SELECT " + string.Join(", ", right.Shape.Leaves().Select(p => ra + "." + p)) + " FROM (" + right.Sql + ") AS " + ra,
+                        Shape = left.Shape,
+                    };
+                }
+                case DbExpressionKind.NewInstance:
+                {
+                    // collection of constant rows
+                    var selects = new List<string>();
+                    Shape shape = null;
+                    foreach (var element in ((DbNewInstanceExpression)e).Arguments)
+                    {
+                        var cols = new List<KeyValuePair<string, string>>();
+                        var s = Flatten(element, cols);
+                        shape = shape ?? s;
+                        selects.Add("SELECT " + Columns(cols));
+                    }
+                    if (shape == null)
+                    {
+                        var c = NewColumn();
+                        return new Rel { Sql = "SELECT NULL AS " + c + " WHERE 0", Shape = new Shape { Column = c } };
+                    }
+                    return new Rel { Sql = string.Join(" UNION ALL ", selects), Shape = shape };
+                }
+                default:
+                    throw new NotSupportedException("SQL Server Compact stand-in: " + e.ExpressionKind);
+            }
+        }
+
+        private Rel Bind(DbExpressionBinding binding)
+        {
+            var rel = Translate(binding.Expression);
+            m_vars[binding.VariableName] = new Binding { Alias = NewAlias(), Shape = rel.Shape };
+            return rel;
+        }
+
+        private Rel Join(IList<DbExpressionBinding> inputs, string kind, DbExpression condition)
+        {
+            var shape = new Shape();
+            var from = new StringBuilder();
+            var all = new List<string>();
+            foreach (var input in inputs)
+            {
+                var rel = Bind(input);
+                var a = m_vars[input.VariableName].Alias;
+                if (from.Length > 0)
+                    from.Append(kind);
+                from.Append("(" + rel.Sql + ") AS " + a);
+                all.Add(a + ".*");
+                shape.Add(input.VariableName, rel.Shape);
+            }
+            if (condition != null)
+                from.Append(" ON " + Scalar(condition));
+            return new Rel { Sql = "SELECT " + string.Join(", ", all) + " FROM " + from, Shape = shape };
+        }
+
+        private Rel Sorted(DbExpressionBinding binding, IList<DbSortClause> sortOrder, string tail)
+        {
+            var input = Bind(binding);
+            var a = m_vars[binding.VariableName].Alias;
+            var cols = new List<KeyValuePair<string, string>>();
+            var order = new List<string>();
+            foreach (var clause in sortOrder)
+            {
+                var c = NewColumn();
+                cols.Add(new KeyValuePair<string, string>(Scalar(clause.Expression), c));
+                order.Add(c + (clause.Ascending ? " ASC" : " DESC"));
+            }
+            return new Rel
+            {
+                Sql = "SELECT " + a + ".*, " + Columns(cols) + " FROM (" + input.Sql + ") AS " + a + " ORDER BY " + string.Join(", ", order) + tail,
+                Shape = input.Shape,
+                Order = order,
+            };
+        }
+
+        /// <summary>Columns of a projection: (expression, new column name) pairs and the shape that names them</summary>
+        private Shape Flatten(DbExpression e, List<KeyValuePair<string, string>> cols)
+        {
+            var type = e.ResultType.EdmType;
+            if (type is PrimitiveType || type is EnumType)
+            {
+                var c = NewColumn();
+                cols.Add(new KeyValuePair<string, string>(Scalar(e), c));
+                return new Shape { Column = c };
+            }
+            var shape = new Shape();
+            var props = Properties(type);
+            var instance = e as DbNewInstanceExpression;
+            if (instance != null)
+            {
+                for (int i = 0; i < props.Count; i++)
+                    shape.Add(props[i].Name, Flatten(instance.Arguments[i], cols));
+                return shape;
+            }
+            Binding binding;
+            var source = Resolve(e, out binding);
+            return Copy(source, binding, cols);
+        }
+
+        private Shape Copy(Shape source, Binding binding, List<KeyValuePair<string, string>> cols)
+        {
+            if (source.Column != null)
+            {
+                var c = NewColumn();
+                cols.Add(new KeyValuePair<string, string>(binding.Column(source), c));
+                return new Shape { Column = c };
+            }
+            var shape = new Shape();
+            foreach (var name in source.Names)
+                shape.Add(name, Copy(source.Members[name], binding, cols));
+            return shape;
+        }
+
+        private static string Columns(List<KeyValuePair<string, string>> cols)
+        {
+            return string.Join(", ", cols.Select(p => p.Key + " AS " + p.Value));
+        }
+
+        private static string OrderBy(Rel input, string alias)
+        {
+            return input.Order.Count == 0 ? "" : " ORDER BY " + string.Join(", ", input.Order.Select(p => alias + "." + p));
+        }
+
+        private string Aggregate(DbAggregate aggregate)
+        {
+            var function = aggregate as DbFunctionAggregate;
+            if (function == null)
+                throw new NotSupportedException("SQL Server Compact stand-in: group aggregate");
+            var name = function.Function.Name.ToUpperInvariant();
+            if (name == "BIGCOUNT")
+                name = "COUNT";
+            else if (name == "STDEV" || name == "VAR")
+                throw new NotSupportedException("SQL Server Compact stand-in: " + name);
+            return name + "(" + (function.Distinct ? "DISTINCT " : "") + string.Join(", ", function.Arguments.Select(Scalar)) + ")";
+        }
+
+        #endregion
+
+        #region Scalar expressions
+
+        private Shape Resolve(DbExpression e, out Binding binding)
+        {
+            if (e.ExpressionKind == DbExpressionKind.VariableReference)
+            {
+                binding = m_vars[((DbVariableReferenceExpression)e).VariableName];
+                return binding.Shape;
+            }
+            if (e.ExpressionKind == DbExpressionKind.Property)
+            {
+                var property = (DbPropertyExpression)e;
+                return Resolve(property.Instance, out binding).Members[property.Property.Name];
+            }
+            throw new NotSupportedException("SQL Server Compact stand-in: " + e.ExpressionKind + " as a row");
+        }
+
+        private string Scalar(DbExpression e)
+        {
+            switch (e.ExpressionKind)
+            {
+                case DbExpressionKind.Constant:
+                    return Constant(((DbConstantExpression)e).Value);
+                case DbExpressionKind.Null:
+                    return "NULL";
+                case DbExpressionKind.ParameterReference:
+                    return "@" + ((DbParameterReferenceExpression)e).ParameterName;
+                case DbExpressionKind.VariableReference:
+                case DbExpressionKind.Property:
+                {
+                    Binding binding;
+                    var shape = Resolve(e, out binding);
+                    if (shape.Column == null)
+                        throw new NotSupportedException("SQL Server Compact stand-in: a row used as a value");
+                    return binding.Column(shape);
+                }
+                case DbExpressionKind.Equals: return Binary(e, " = ");
+                case DbExpressionKind.NotEquals: return Binary(e, " <> ");
+                case DbExpressionKind.GreaterThan: return Binary(e, " > ");
+                case DbExpressionKind.GreaterThanOrEquals: return Binary(e, " >= ");
+                case DbExpressionKind.LessThan: return Binary(e, " < ");
+                case DbExpressionKind.LessThanOrEquals: return Binary(e, " <= ");
+                case DbExpressionKind.And: return Binary(e, " AND ");
+                case DbExpressionKind.Or: return Binary(e, " OR ");
+                case DbExpressionKind.Plus: return Binary(e, " + ");
+                case DbExpressionKind.Minus: return Binary(e, " - ");
+                case DbExpressionKind.Multiply: return Binary(e, " * ");
+                case DbExpressionKind.Divide: return Binary(e, " / ");
+                case DbExpressionKind.Modulo: return Binary(e, " % ");
+                case DbExpressionKind.Not:
+                    return "(NOT " + Scalar(((DbNotExpression)e).Argument) + ")";
+                case DbExpressionKind.UnaryMinus:
+                    return "(-" + Scalar(((DbUnaryExpression)e).Argument) + ")";
+                case DbExpressionKind.IsNull:
+                {
+                    var argument = ((DbIsNullExpression)e).Argument;
+                    if (argument.ResultType.EdmType is PrimitiveType || argument.ResultType.EdmType is EnumType)
+                        return "(" + Scalar(argument) + " IS NULL)";
+                    Binding binding;
+                    var shape = Resolve(argument, out binding);
+                    return "(" + binding.Column(new Shape { Column = shape.Leaves().First() }) + " IS NULL)";
+                }
+                case DbExpressionKind.Like:
+                {
+                    var like = (DbLikeExpression)e;
+                    return "(" + Scalar(like.Argument) + " LIKE " + Scalar(like.Pattern)
+                           + (like.Escape.ExpressionKind == DbExpressionKind.Null ? "" : " ESCAPE " + Scalar(like.Escape)) + ")";
+                }
+                case DbExpressionKind.Case:
+                {
+                    var @case = (DbCaseExpression)e;
+                    var sql = new StringBuilder("CASE");
+                    for (int i = 0; i < @case.When.Count; i++)
+                        sql.Append(" WHEN " + Scalar(@case.When[i]) + " THEN " + Scalar(@case.Then[i]));
+                    return sql.Append(" ELSE " + Scalar(@case.Else) + " END").ToString();
+                }
+                case DbExpressionKind.Cast:
+                {
+                    var cast = (DbCastExpression)e;
+                    var type = StorageClass(((PrimitiveType)cast.ResultType.EdmType).PrimitiveTypeKind);
+                    return type == null ? Scalar(cast.Argument) : "CAST(" + Scalar(cast.Argument) + " AS " + type + ")";
+                }
+                case DbExpressionKind.Function:
+                    return Function((DbFunctionExpression)e);
+                case DbExpressionKind.Element:
+                {
+                    var input = Translate(((DbElementExpression)e).Argument);
+                    var a = NewAlias();
+                    return "(SELECT " + a + "." + input.Shape.Leaves().First() + " FROM (" + input.Sql + ") AS " + a + OrderBy(input, a) + " LIMIT 1)";
+                }
+                case DbExpressionKind.IsEmpty:
+                    return "(NOT EXISTS (" + Translate(((DbIsEmptyExpression)e).Argument).Sql + "))";
+                case DbExpressionKind.In:
+                {
+                    var @in = (DbInExpression)e;
+                    return @in.List.Count == 0 ? "0" : "(" + Scalar(@in.Item) + " IN (" + string.Join(", ", @in.List.Select(Scalar)) + "))";
+                }
+                default:
+                    throw new NotSupportedException("SQL Server Compact stand-in: " + e.ExpressionKind);
+            }
+        }
+
+        private string Binary(DbExpression e, string op)
+        {
+            var binary = (DbBinaryExpression)e;
+            return "(" + Scalar(binary.Left) + op + Scalar(binary.Right) + ")";
+        }
+
+        private static string StorageClass(PrimitiveTypeKind kind)
+        {
+            switch (kind)
+            {
+                case PrimitiveTypeKind.Boolean:
+                case PrimitiveTypeKind.Byte:
+                case PrimitiveTypeKind.SByte:
+                case PrimitiveTypeKind.Int16:
+                case PrimitiveTypeKind.Int32:
+                case PrimitiveTypeKind.Int64:
+                    return "INTEGER";
+                case PrimitiveTypeKind.Double:
+                case PrimitiveTypeKind.Single:
+                    return "REAL";
+                case PrimitiveTypeKind.Decimal:
+                    return "NUMERIC";
+                case PrimitiveTypeKind.String:
+                case PrimitiveTypeKind.Guid:
+                    return "TEXT";
+                case PrimitiveTypeKind.Binary:
+                    return "BLOB";
+                default:
+                    return null;
+            }
+        }
+
+        private const string DateFormat = "'%Y-%m-%d %H:%M:%S'";
+
+        private string Function(DbFunctionExpression e)
+        {
+            var args = e.Arguments.Select(Scalar).ToList();
+            if (e.Function.NamespaceName != "Edm")
+                return e.Function.Name + "(" + string.Join(", ", args) + ")";
+            switch (e.Function.Name)
+            {
+                case "Concat": return "(" + args[0] + " || " + args[1] + ")";
+                case "Contains": return "(" + args[0] + " LIKE '%' || " + EscapeLike(args[1]) + " || '%' ESCAPE '~')";
+                case "StartsWith": return "(" + args[0] + " LIKE " + EscapeLike(args[1]) + " || '%' ESCAPE '~')";
+                case "EndsWith": return "(" + args[0] + " LIKE '%' || " + EscapeLike(args[1]) + " ESCAPE '~')";
+                case "IndexOf": return "instr(" + args[1] + ", " + args[0] + ")";
+                case "Length": return "length(" + args[0] + ")";
+                case "ToLower": return "lower(" + args[0] + ")";
+                case "ToUpper": return "upper(" + args[0] + ")";
+                case "Trim": return "trim(" + args[0] + ")";
+                case "LTrim": return "ltrim(" + args[0] + ")";
+                case "RTrim": return "rtrim(" + args[0] + ")";
+                case "Replace": return "replace(" + args[0] + ", " + args[1] + ", " + args[2] + ")";
+                case "Substring": return "substr(" + args[0] + ", " + args[1] + ", " + args[2] + ")";
+                case "Left": return "substr(" + args[0] + ", 1, " + args[1] + ")";
+                case "Right": return "substr(" + args[0] + ", -(" + args[1] + "))";
+                case "Abs": return "abs(" + args[0] + ")";
+                case "Round": return "round(" + string.Join(", ", args) + ")";
+                case "Year": return "CAST(strftime('%Y', " + args[0] + ") AS INTEGER)";
+                case "Month": return "CAST(strftime('%m', " + args[0] + ") AS INTEGER)";
+                case "Day": return "CAST(strftime('%d', " + args[0] + ") AS INTEGER)";
+                case "Hour": return "CAST(strftime('%H', " + args[0] + ") AS INTEGER)";
+                case "Minute": return "CAST(strftime('%M', " + args[0] + ") AS INTEGER)";
+                case "Second": return "CAST(strftime('%S', " + args[0] + ") AS INTEGER)";
+                case "CurrentDateTime": return "strftime(" + DateFormat + ", 'now', 'localtime')";
+                case "TruncateTime": return "strftime('%Y-%m-%d 00:00:00', " + args[0] + ")";
+                case "AddYears": return AddDate(args, "years");
+                case "AddMonths": return AddDate(args, "months");
+                case "AddDays": return AddDate(args, "days");
+                case "AddHours": return AddDate(args, "hours");
+                case "AddMinutes": return AddDate(args, "minutes");
+                case "AddSeconds": return AddDate(args, "seconds");
+                case "DiffDays": return "CAST(julianday(" + args[1] + ") - julianday(" + args[0] + ") AS INTEGER)";
+                default:
+                    throw new NotSupportedException("SQL Server Compact stand-in: function " + e.Function.Name);
+            }
+        }
+
+        private static string AddDate(List<string> args, string unit)
+        {
+            return "strftime(" + DateFormat + ", " + args[0] + ", (" + args[1] + ") || ' " + unit + "')";
+        }
+
+        private static string EscapeLike(string value)
+        {
+            return "replace(replace(replace(" + value + ", '~', '~~'), '%', '~%'), '_', '~_')";
+        }
+
+        private static string Constant(object value)
+        {
+            if (value == null)
+                return "NULL";
+            if (value is string)
+                return "'" + ((string)value).Replace("'", "''") + "'";
+            if (value is bool)
+                return (bool)value ? "1" : "0";
+            if (value is DateTime)
+                return "'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture).TrimEnd('.') + "'";
+            if (value is byte[])
+                return "X'" + BitConverter.ToString((byte[])value).Replace("-", "") + "'";
+            if (value is Guid)
+                return "'" + value + "'";
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        #endregion
+
+        private static IList<EdmProperty> Properties(EdmType type)
+        {
+            var row = type as RowType;
+            if (row != null)
+                return row.Properties;
+            var structural = type as EntityType;
+            if (structural != null)
+                return structural.Properties;
+            return ((ComplexType)type).Properties;
+        }
+
+        private string NewColumn()
+        {
+            return "c" + (++m_columns);
+        }
+
+        private string NewAlias()
+        {
+            return "t" + (++m_aliases);
+        }
+
+        private static string Quote(string name)
+        {
+            return "[" + name + "]";
+        }
+    }
+}
