@@ -2,6 +2,11 @@ using System;
 using System.IO;
 using System.Web;
 using System.Web.Hosting;
+using System.Web.SessionState;
+using BikeGuard.Core;
+using BikeGuard.Core.Security;
+using BikeGuard.Installers;
+using Castle.Windsor;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -31,12 +36,55 @@ namespace BikeGuard.Tests
             NewRequest();
             HttpRuntime.Cache.Remove("settings");
             MvcApplication.UpdateDatabase(Path.Combine(SiteDir, "App_Data/Sql"));
+            if (Helper.Container == null)
+                Helper.Container = new WindsorContainer().Install(new WebInstaller());
             return dir;
         }
 
+        /// <summary>
+        /// A new request with a session of its own
+        /// </summary>
         public static void NewRequest()
         {
-            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("/", SiteDir, "", null, TextWriter.Null));
+            HttpContext.Current = new HttpContext(new WorkerRequest());
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("test",
+                new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+        }
+
+        /// <summary>
+        /// Sets or clears appSettings PhotoStorage (photos on disk) for the tests that follow; returns the folder
+        /// </summary>
+        public static string UsePhotoStorage(string dir = "")
+        {
+            if (dir == "")
+                dir = Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "photos");
+            var settings = System.Configuration.ConfigurationManager.AppSettings;
+            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(settings, false);
+            settings["PhotoStorage"] = dir;
+            if (dir == null)
+                settings.Remove("PhotoStorage");
+            HttpRuntime.Cache.Remove("settings");
+            return dir;
+        }
+
+        public static User LogOnAdmin()
+        {
+            var user = new User { UserName = "admin", Password = "BikeGuard1!" };
+            Assert.True(user.LogOn());
+            return user;
+        }
+
+        private class WorkerRequest : SimpleWorkerRequest
+        {
+            public WorkerRequest()
+                : base("/", SiteDir, "", null, TextWriter.Null)
+            {
+            }
+
+            public override string MapPath(string virtualPath)
+            {
+                return Path.Combine(SiteDir, virtualPath.TrimStart('/'));
+            }
         }
     }
 }

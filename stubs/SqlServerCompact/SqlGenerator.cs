@@ -46,6 +46,7 @@ namespace System.Data.Entity.SqlServerCompact
         private sealed class Rel
         {
             public string Sql;
+            public string From;
             public Shape Shape;
             public List<string> Order = new List<string>();
         }
@@ -197,11 +198,11 @@ namespace System.Data.Entity.SqlServerCompact
                 case DbExpressionKind.Filter:
                 {
                     var filter = (DbFilterExpression)e;
-                    var input = Bind(filter.Input);
-                    var a = m_vars[filter.Input.VariableName].Alias;
+                    var input = Translate(filter.Input.Expression);
+                    var from = Source(input, filter.Input.VariableName);
                     return new Rel
                     {
-                        Sql = "SELECT " + a + ".* FROM (" + input.Sql + ") AS " + a + " WHERE " + Scalar(filter.Predicate) + OrderBy(input, a),
+                        Sql = "SELECT * FROM " + from + " WHERE " + Scalar(filter.Predicate) + OrderBy(input, m_vars[filter.Input.VariableName]),
                         Shape = input.Shape,
                         Order = input.Order,
                     };
@@ -209,22 +210,23 @@ namespace System.Data.Entity.SqlServerCompact
                 case DbExpressionKind.Project:
                 {
                     var project = (DbProjectExpression)e;
-                    var input = Bind(project.Input);
-                    var a = m_vars[project.Input.VariableName].Alias;
+                    var input = Translate(project.Input.Expression);
+                    var from = Source(input, project.Input.VariableName);
+                    var binding = m_vars[project.Input.VariableName];
                     var cols = new List<KeyValuePair<string, string>>();
                     var shape = Flatten(project.Projection, cols);
                     var order = new List<string>();
                     foreach (var o in input.Order)
                     {
                         var parts = o.Split(' ');
-                        var col = cols.FirstOrDefault(p => p.Key == a + "." + parts[0]);
+                        var col = cols.FirstOrDefault(p => p.Key == binding.Column(new Shape { Column = parts[0] }));
                         if (col.Value == null)
                             break;
                         order.Add(col.Value + " " + parts[1]);
                     }
                     return new Rel
                     {
-                        Sql = "SELECT " + Columns(cols) + " FROM (" + input.Sql + ") AS " + a + OrderBy(input, a),
+                        Sql = "SELECT " + Columns(cols) + " FROM " + from + OrderBy(input, binding),
                         Shape = shape,
                         Order = order,
                     };
@@ -243,10 +245,8 @@ namespace System.Data.Entity.SqlServerCompact
                 {
                     var group = (DbGroupByExpression)e;
                     var input = Translate(group.Input.Expression);
-                    var a = NewAlias();
-                    var binding = new Binding { Alias = a, Shape = input.Shape };
-                    m_vars[group.Input.VariableName] = binding;
-                    m_vars[group.Input.GroupVariableName] = binding;
+                    var from = Source(input, group.Input.VariableName);
+                    m_vars[group.Input.GroupVariableName] = m_vars[group.Input.VariableName];
                     var props = Properties(((CollectionType)e.ResultType.EdmType).TypeUsage.EdmType);
                     var keys = group.Keys.Select(Scalar).ToList();
                     var values = keys.Concat(group.Aggregates.Select(Aggregate)).ToList();
@@ -260,7 +260,7 @@ namespace System.Data.Entity.SqlServerCompact
                     }
                     return new Rel
                     {
-                        Sql = "SELECT " + Columns(cols) + " FROM (" + input.Sql + ") AS " + a + (keys.Count > 0 ? " GROUP BY " + string.Join(", ", keys) : ""),
+                        Sql = "SELECT " + Columns(cols) + " FROM " + from + (keys.Count > 0 ? " GROUP BY " + string.Join(", ", keys) : ""),
                         Shape = shape,
                     };
                 }
@@ -278,10 +278,11 @@ namespace System.Data.Entity.SqlServerCompact
                 {
                     var limit = (DbLimitExpression)e;
                     var input = Translate(limit.Argument);
-                    var a = NewAlias();
+                    Binding binding;
+                    var from = Source(input, null, out binding);
                     return new Rel
                     {
-                        Sql = "SELECT " + a + ".* FROM (" + input.Sql + ") AS " + a + OrderBy(input, a) + " LIMIT " + Scalar(limit.Limit),
+                        Sql = "SELECT * FROM " + from + OrderBy(input, binding) + " LIMIT " + Scalar(limit.Limit),
                         Shape = input.Shape,
                         Order = input.Order,
                     };
@@ -289,10 +290,11 @@ namespace System.Data.Entity.SqlServerCompact
                 case DbExpressionKind.Distinct:
                 {
                     var input = Translate(((DbDistinctExpression)e).Argument);
-                    var a = NewAlias();
+                    Binding binding;
+                    var from = Source(input, null, out binding);
                     return new Rel
                     {
-                        Sql = "SELECT DISTINCT " + a + ".* FROM (" + input.Sql + ") AS " + a + OrderBy(input, a),
+                        Sql = "SELECT DISTINCT * FROM " + from + OrderBy(input, binding),
                         Shape = input.Shape,
                         Order = input.Order,
                     };
@@ -302,16 +304,10 @@ namespace System.Data.Entity.SqlServerCompact
                 case DbExpressionKind.Except:
                 {
                     var binary = (DbBinaryExpression)e;
+                    var op = e.ExpressionKind == DbExpressionKind.UnionAll ? " UNION ALL " : e.ExpressionKind == DbExpressionKind.Intersect ? " INTERSECT " : " EXCEPT ";
                     var left = Translate(binary.Left);
                     var right = Translate(binary.Right);
-                    var op = e.ExpressionKind == DbExpressionKind.UnionAll ? " UNION ALL " : e.ExpressionKind == DbExpressionKind.Intersect ? " INTERSECT " : " EXCEPT ";
-                    string la = NewAlias(), ra = NewAlias();
-                    return new Rel
-                    {
-                        Sql = "SELECT " + string.Join(", ", left.Shape.Leaves().Select(p => la + "." + p)) + " FROM (" + left.Sql + ") AS " + la + op
-                              + "SELECT " + string.Join(", ", right.Shape.Leaves().Select(p => ra + "." + p)) + " FROM (" + right.Sql + ") AS " + ra,
-                        Shape = left.Shape,
-                    };
+                    return new Rel { Sql = Leaves(left) + op + Leaves(right), Shape = left.Shape };
                 }
                 case DbExpressionKind.NewInstance:
                 {
@@ -337,37 +333,56 @@ namespace System.Data.Entity.SqlServerCompact
             }
         }
 
-        private Rel Bind(DbExpressionBinding binding)
+        /// <summary>
+        /// The FROM item of an input, binding its variable. A join's own FROM clause is used as it is (its
+        /// columns have unique names, so they need no alias); any other input becomes an aliased subquery.
+        /// </summary>
+        private string Source(Rel input, string variable, out Binding binding)
         {
-            var rel = Translate(binding.Expression);
-            m_vars[binding.VariableName] = new Binding { Alias = NewAlias(), Shape = rel.Shape };
-            return rel;
+            binding = new Binding { Alias = input.From != null ? null : NewAlias(), Shape = input.Shape };
+            if (variable != null)
+                m_vars[variable] = binding;
+            return input.From ?? "(" + input.Sql + ") AS " + binding.Alias;
+        }
+
+        private string Source(Rel input, string variable)
+        {
+            Binding binding;
+            return Source(input, variable, out binding);
+        }
+
+        private string Leaves(Rel input)
+        {
+            Binding binding;
+            var from = Source(input, null, out binding);
+            return "SELECT " + string.Join(", ", input.Shape.Leaves().Select(p => binding.Column(new Shape { Column = p }))) + " FROM " + from;
         }
 
         private Rel Join(IList<DbExpressionBinding> inputs, string kind, DbExpression condition)
         {
             var shape = new Shape();
             var from = new StringBuilder();
-            var all = new List<string>();
             foreach (var input in inputs)
             {
-                var rel = Bind(input);
-                var a = m_vars[input.VariableName].Alias;
+                var rel = Translate(input.Expression);
                 if (from.Length > 0)
+                {
                     from.Append(kind);
-                from.Append("(" + rel.Sql + ") AS " + a);
-                all.Add(a + ".*");
+                    if (rel.From != null)
+                        rel = new Rel { Sql = rel.Sql, Shape = rel.Shape };
+                }
+                from.Append(Source(rel, input.VariableName));
                 shape.Add(input.VariableName, rel.Shape);
             }
             if (condition != null)
                 from.Append(" ON " + Scalar(condition));
-            return new Rel { Sql = "SELECT " + string.Join(", ", all) + " FROM " + from, Shape = shape };
+            return new Rel { Sql = "SELECT * FROM " + from, From = from.ToString(), Shape = shape };
         }
 
-        private Rel Sorted(DbExpressionBinding binding, IList<DbSortClause> sortOrder, string tail)
+        private Rel Sorted(DbExpressionBinding input, IList<DbSortClause> sortOrder, string tail)
         {
-            var input = Bind(binding);
-            var a = m_vars[binding.VariableName].Alias;
+            var rel = Translate(input.Expression);
+            var from = Source(rel, input.VariableName);
             var cols = new List<KeyValuePair<string, string>>();
             var order = new List<string>();
             foreach (var clause in sortOrder)
@@ -378,8 +393,8 @@ namespace System.Data.Entity.SqlServerCompact
             }
             return new Rel
             {
-                Sql = "SELECT " + a + ".*, " + Columns(cols) + " FROM (" + input.Sql + ") AS " + a + " ORDER BY " + string.Join(", ", order) + tail,
-                Shape = input.Shape,
+                Sql = "SELECT *, " + Columns(cols) + " FROM " + from + " ORDER BY " + string.Join(", ", order) + tail,
+                Shape = rel.Shape,
                 Order = order,
             };
         }
@@ -427,9 +442,9 @@ namespace System.Data.Entity.SqlServerCompact
             return string.Join(", ", cols.Select(p => p.Key + " AS " + p.Value));
         }
 
-        private static string OrderBy(Rel input, string alias)
+        private static string OrderBy(Rel input, Binding binding)
         {
-            return input.Order.Count == 0 ? "" : " ORDER BY " + string.Join(", ", input.Order.Select(p => alias + "." + p));
+            return input.Order.Count == 0 ? "" : " ORDER BY " + string.Join(", ", input.Order.Select(p => binding.Column(new Shape { Column = p.Split(' ')[0] }) + " " + p.Split(' ')[1]));
         }
 
         private string Aggregate(DbAggregate aggregate)
@@ -534,8 +549,9 @@ namespace System.Data.Entity.SqlServerCompact
                 case DbExpressionKind.Element:
                 {
                     var input = Translate(((DbElementExpression)e).Argument);
-                    var a = NewAlias();
-                    return "(SELECT " + a + "." + input.Shape.Leaves().First() + " FROM (" + input.Sql + ") AS " + a + OrderBy(input, a) + " LIMIT 1)";
+                    Binding binding;
+                    var from = Source(input, null, out binding);
+                    return "(SELECT " + binding.Column(new Shape { Column = input.Shape.Leaves().First() }) + " FROM " + from + OrderBy(input, binding) + " LIMIT 1)";
                 }
                 case DbExpressionKind.IsEmpty:
                     return "(NOT EXISTS (" + Translate(((DbIsEmptyExpression)e).Argument).Sql + "))";
@@ -594,7 +610,7 @@ namespace System.Data.Entity.SqlServerCompact
                 case "Contains": return "(" + args[0] + " LIKE '%' || " + EscapeLike(args[1]) + " || '%' ESCAPE '~')";
                 case "StartsWith": return "(" + args[0] + " LIKE " + EscapeLike(args[1]) + " || '%' ESCAPE '~')";
                 case "EndsWith": return "(" + args[0] + " LIKE '%' || " + EscapeLike(args[1]) + " ESCAPE '~')";
-                case "IndexOf": return "instr(" + args[1] + ", " + args[0] + ")";
+                case "IndexOf": return "instr(lower(" + args[1] + "), lower(" + args[0] + "))";
                 case "Length": return "length(" + args[0] + ")";
                 case "ToLower": return "lower(" + args[0] + ")";
                 case "ToUpper": return "upper(" + args[0] + ")";

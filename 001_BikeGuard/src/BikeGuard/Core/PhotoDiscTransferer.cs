@@ -79,7 +79,7 @@ namespace BikeGuard.Core
         private void MoveAll()
         {
             var toRemove = m_dbContext.Photos.Where(p => p.FileNameImage == null);
-            Log.WriteInfo("PhotoDiscTransferer: " + String.Format(ViewRes.Texts.log_PhotoDiscTransferer_start, toRemove.Count()));
+            Log.WriteInfo("PhotoDiscTransferer: " + String.Format(ViewRes.Texts.log_PhotoDiscTransferer_start, "Database", m_photoDestPath, "Photos"));
             int i = 0;
             int pos = 0;
             foreach (var photo in toRemove)
