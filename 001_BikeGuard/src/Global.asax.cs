@@ -5,7 +5,12 @@ using System.Data.Entity.Core.EntityClient;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using BikeGuard.Core;
 using BikeGuard.Core.Database;
+using BikeGuard.Installers;
+using Castle.Windsor;
 
 namespace BikeGuard
 {
@@ -14,6 +19,26 @@ namespace BikeGuard
         protected void Application_Start()
         {
             UpdateDatabase(Server.MapPath("~/App_Data/Sql"));
+
+            RouteTable.Routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            RouteTable.Routes.MapRoute("Default", "{controller}/{action}/{id}", new { controller = "Home", action = "Index", id = UrlParameter.Optional });
+
+            Helper.Container = new WindsorContainer().Install(new WebInstaller());
+            ControllerBuilder.Current.SetControllerFactory(new CastleControllerFactory(Helper.Container));
+
+            if (!Helper.Settings.IsPhotosInDatabase)
+            {
+                using (var transferer = new PhotoDiscTransferer(Helper.Settings.PhotoStroragePath, Helper.Container.Resolve<IImageHasher>(), Helper.Container.Resolve<IImageFileService>()))
+                {
+                    if (transferer.IsExistsDatabasePhotos())
+                        transferer.Run();
+                }
+            }
+        }
+
+        protected void Session_Start()
+        {
+            Session.Timeout = Helper.Settings.SessionTimeout;
         }
 
         /// <summary>

@@ -32,13 +32,21 @@ namespace BikeGuard.Tests
         {
             var dir = Path.Combine(Path.GetTempPath(), "bikeguard-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            Use(dir);
+            MvcApplication.UpdateDatabase(Path.Combine(SiteDir, "App_Data/Sql"));
+            return dir;
+        }
+
+        /// <summary>
+        /// Works on the database in the given folder (the site's own: SiteDir + "App_Data")
+        /// </summary>
+        public static void Use(string dir)
+        {
             AppDomain.CurrentDomain.SetData("DataDirectory", dir);
             NewRequest();
             HttpRuntime.Cache.Remove("settings");
-            MvcApplication.UpdateDatabase(Path.Combine(SiteDir, "App_Data/Sql"));
             if (Helper.Container == null)
                 Helper.Container = new WindsorContainer().Install(new WebInstaller());
-            return dir;
         }
 
         /// <summary>
