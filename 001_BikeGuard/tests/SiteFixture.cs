@@ -74,13 +74,14 @@ namespace BikeGuard.Tests
             public string Body;
             public string Location;
             public string ContentType;
+            public string LastModified;
         }
 
         private readonly CookieContainer m_cookies = new CookieContainer();
 
-        public Response Get(string path)
+        public Response Get(string path, string ifModifiedSince = null)
         {
-            return Send(path, null);
+            return Send(path, null, ifModifiedSince);
         }
 
         public Response Post(string path, params string[] form)
@@ -88,7 +89,7 @@ namespace BikeGuard.Tests
             var body = new List<string>();
             for (int i = 0; i < form.Length; i += 2)
                 body.Add(Uri.EscapeDataString(form[i]) + "=" + Uri.EscapeDataString(form[i + 1]));
-            return Send(path, string.Join("&", body));
+            return Send(path, string.Join("&", body), null);
         }
 
         public SiteClient LogOn(string userName = "admin", string password = "BikeGuard1!")
@@ -97,12 +98,14 @@ namespace BikeGuard.Tests
             return this;
         }
 
-        private Response Send(string path, string form)
+        private Response Send(string path, string form, string ifModifiedSince)
         {
             var request = (HttpWebRequest)WebRequest.Create(SiteFixture.Url + path);
             request.CookieContainer = m_cookies;
             request.AllowAutoRedirect = false;
             request.Timeout = 180000;
+            if (ifModifiedSince != null)
+                request.IfModifiedSince = DateTime.Parse(ifModifiedSince);
             if (form != null)
             {
                 request.Method = "POST";
@@ -122,7 +125,7 @@ namespace BikeGuard.Tests
             }
             using (response)
             using (var reader = new StreamReader(response.GetResponseStream()))
-                return new Response { Status = (int)response.StatusCode, Body = reader.ReadToEnd(), Location = response.Headers["Location"], ContentType = response.ContentType };
+                return new Response { Status = (int)response.StatusCode, Body = reader.ReadToEnd(), Location = response.Headers["Location"], ContentType = response.ContentType, LastModified = response.Headers["Last-Modified"] };
         }
     }
 }

@@ -180,7 +180,9 @@ namespace BikeGuard.Tests
         {
             var client = new SiteClient();
             Assert.Contains("window.configJS = {\"url\":\"http://127.0.0.1:18080/\"", client.Get("Service/SettingJS").Body);
-            Assert.Contains("\"btn_cancel\":\"Cancel\"", client.Get("Service/Translate").Body);
+            var translate = client.Get("Service/Translate");
+            Assert.Contains("\"btn_cancel\":\"Cancel\"", translate.Body);
+            Assert.Equal(304, client.Get("Service/Translate", translate.LastModified).Status);
             Assert.Contains("users-filter", client.Get("Service/JS/app").Body);
             var logo = client.Get("Service/AppLogo");
             Assert.Equal("image/png", logo.ContentType);

@@ -34,6 +34,28 @@ namespace BikeGuard.Controllers
                 return false;
             }
         }
+
+        /// <summary>
+        /// An empty file (the 304 answers) is written as no body: Mono's response stream refuses an empty buffer
+        /// </summary>
+        protected override FileContentResult File(byte[] fileContents, string contentType, string fileDownloadName)
+        {
+            if (fileContents.Length == 0)
+                return new EmptyFileResult(contentType) { FileDownloadName = fileDownloadName };
+            return base.File(fileContents, contentType, fileDownloadName);
+        }
+
+        private class EmptyFileResult : FileContentResult
+        {
+            public EmptyFileResult(string contentType)
+                : base(new byte[0], contentType)
+            {
+            }
+
+            protected override void WriteFile(System.Web.HttpResponseBase response)
+            {
+            }
+        }
     }
 
     /// <summary>
