@@ -74,11 +74,9 @@ namespace BikeGuard.Tests
                         }
                     }
             }
-            catch (SocketException)
+            catch (Exception)
             {
-            }
-            catch (ObjectDisposedException)
-            {
+                // stopped
             }
         }
 
