@@ -49,12 +49,8 @@ namespace System.Data.Entity.SqlServerCompact
 <ProviderManifest Namespace='SqlServerCe' xmlns='http://schemas.microsoft.com/ado/2006/04/edm/providermanifest'>
   <Types>
     <Type Name='int' PrimitiveTypeKind='Int32' />
-    <Type Name='bigint' PrimitiveTypeKind='Int64' />
-    <Type Name='smallint' PrimitiveTypeKind='Int16' />
     <Type Name='tinyint' PrimitiveTypeKind='Byte' />
     <Type Name='bit' PrimitiveTypeKind='Boolean' />
-    <Type Name='float' PrimitiveTypeKind='Double' />
-    <Type Name='real' PrimitiveTypeKind='Single' />
     <Type Name='datetime' PrimitiveTypeKind='DateTime'>
       <FacetDescriptions><Precision DefaultValue='3' Constant='true' /></FacetDescriptions>
     </Type>
@@ -84,7 +80,6 @@ namespace System.Data.Entity.SqlServerCompact
         <FixedLength DefaultValue='false' Constant='true' />
       </FacetDescriptions>
     </Type>
-    <Type Name='uniqueidentifier' PrimitiveTypeKind='Guid' />
   </Types>
 </ProviderManifest>";
 

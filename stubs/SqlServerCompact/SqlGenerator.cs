@@ -98,8 +98,6 @@ namespace System.Data.Entity.SqlServerCompact
                     ? key + " = " + key
                     : string.Join(", ", sets.Select(p => Scalar(p.Property) + " = " + Value(p.Value)));
                 m_command.CommandText = "UPDATE " + table + " SET " + assign + " WHERE " + where + ";";
-                if (update.Returning != null)
-                    m_command.CommandText += Returning(update.Returning, table, "changes() > 0 AND " + where);
                 return;
             }
 
@@ -233,10 +231,9 @@ namespace System.Data.Entity.SqlServerCompact
                 }
                 case DbExpressionKind.InnerJoin:
                 case DbExpressionKind.LeftOuterJoin:
-                case DbExpressionKind.FullOuterJoin:
                 {
                     var join = (DbJoinExpression)e;
-                    var kind = e.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " : e.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT OUTER JOIN " : " FULL OUTER JOIN ";
+                    var kind = e.ExpressionKind == DbExpressionKind.InnerJoin ? " INNER JOIN " : " LEFT OUTER JOIN ";
                     return Join(new[] { join.Left, join.Right }, kind, join.JoinCondition);
                 }
                 case DbExpressionKind.CrossJoin:
@@ -299,16 +296,6 @@ namespace System.Data.Entity.SqlServerCompact
                         Order = input.Order,
                     };
                 }
-                case DbExpressionKind.UnionAll:
-                case DbExpressionKind.Intersect:
-                case DbExpressionKind.Except:
-                {
-                    var binary = (DbBinaryExpression)e;
-                    var op = e.ExpressionKind == DbExpressionKind.UnionAll ? " UNION ALL " : e.ExpressionKind == DbExpressionKind.Intersect ? " INTERSECT " : " EXCEPT ";
-                    var left = Translate(binary.Left);
-                    var right = Translate(binary.Right);
-                    return new Rel { Sql = Leaves(left) + op + Leaves(right), Shape = left.Shape };
-                }
                 case DbExpressionKind.NewInstance:
                 {
                     // collection of constant rows
@@ -349,13 +336,6 @@ namespace System.Data.Entity.SqlServerCompact
         {
             Binding binding;
             return Source(input, variable, out binding);
-        }
-
-        private string Leaves(Rel input)
-        {
-            Binding binding;
-            var from = Source(input, null, out binding);
-            return "SELECT " + string.Join(", ", input.Shape.Leaves().Select(p => binding.Column(new Shape { Column = p }))) + " FROM " + from;
         }
 
         private Rel Join(IList<DbExpressionBinding> inputs, string kind, DbExpression condition)
@@ -452,12 +432,7 @@ namespace System.Data.Entity.SqlServerCompact
             var function = aggregate as DbFunctionAggregate;
             if (function == null)
                 throw new NotSupportedException("SQL Server Compact stand-in: group aggregate");
-            var name = function.Function.Name.ToUpperInvariant();
-            if (name == "BIGCOUNT")
-                name = "COUNT";
-            else if (name == "STDEV" || name == "VAR")
-                throw new NotSupportedException("SQL Server Compact stand-in: " + name);
-            return name + "(" + (function.Distinct ? "DISTINCT " : "") + string.Join(", ", function.Arguments.Select(Scalar)) + ")";
+            return function.Function.Name.ToUpperInvariant() + "(" + (function.Distinct ? "DISTINCT " : "") + string.Join(", ", function.Arguments.Select(Scalar)) + ")";
         }
 
         #endregion
@@ -555,11 +530,6 @@ namespace System.Data.Entity.SqlServerCompact
                 }
                 case DbExpressionKind.IsEmpty:
                     return "(NOT EXISTS (" + Translate(((DbIsEmptyExpression)e).Argument).Sql + "))";
-                case DbExpressionKind.In:
-                {
-                    var @in = (DbInExpression)e;
-                    return @in.List.Count == 0 ? "0" : "(" + Scalar(@in.Item) + " IN (" + string.Join(", ", @in.List.Select(Scalar)) + "))";
-                }
                 default:
                     throw new NotSupportedException("SQL Server Compact stand-in: " + e.ExpressionKind);
             }
@@ -597,8 +567,6 @@ namespace System.Data.Entity.SqlServerCompact
             }
         }
 
-        private const string DateFormat = "'%Y-%m-%d %H:%M:%S'";
-
         private string Function(DbFunctionExpression e)
         {
             var args = e.Arguments.Select(Scalar).ToList();
@@ -607,50 +575,12 @@ namespace System.Data.Entity.SqlServerCompact
             switch (e.Function.Name)
             {
                 case "Concat": return "(" + args[0] + " || " + args[1] + ")";
-                case "Contains": return "(" + args[0] + " LIKE '%' || " + EscapeLike(args[1]) + " || '%' ESCAPE '~')";
-                case "StartsWith": return "(" + args[0] + " LIKE " + EscapeLike(args[1]) + " || '%' ESCAPE '~')";
-                case "EndsWith": return "(" + args[0] + " LIKE '%' || " + EscapeLike(args[1]) + " ESCAPE '~')";
+                // like SQL Server Compact's collation: not case-sensitive
                 case "IndexOf": return "instr(lower(" + args[1] + "), lower(" + args[0] + "))";
                 case "Length": return "length(" + args[0] + ")";
-                case "ToLower": return "lower(" + args[0] + ")";
-                case "ToUpper": return "upper(" + args[0] + ")";
-                case "Trim": return "trim(" + args[0] + ")";
-                case "LTrim": return "ltrim(" + args[0] + ")";
-                case "RTrim": return "rtrim(" + args[0] + ")";
-                case "Replace": return "replace(" + args[0] + ", " + args[1] + ", " + args[2] + ")";
-                case "Substring": return "substr(" + args[0] + ", " + args[1] + ", " + args[2] + ")";
-                case "Left": return "substr(" + args[0] + ", 1, " + args[1] + ")";
-                case "Right": return "substr(" + args[0] + ", -(" + args[1] + "))";
-                case "Abs": return "abs(" + args[0] + ")";
-                case "Round": return "round(" + string.Join(", ", args) + ")";
-                case "Year": return "CAST(strftime('%Y', " + args[0] + ") AS INTEGER)";
-                case "Month": return "CAST(strftime('%m', " + args[0] + ") AS INTEGER)";
-                case "Day": return "CAST(strftime('%d', " + args[0] + ") AS INTEGER)";
-                case "Hour": return "CAST(strftime('%H', " + args[0] + ") AS INTEGER)";
-                case "Minute": return "CAST(strftime('%M', " + args[0] + ") AS INTEGER)";
-                case "Second": return "CAST(strftime('%S', " + args[0] + ") AS INTEGER)";
-                case "CurrentDateTime": return "strftime(" + DateFormat + ", 'now', 'localtime')";
-                case "TruncateTime": return "strftime('%Y-%m-%d 00:00:00', " + args[0] + ")";
-                case "AddYears": return AddDate(args, "years");
-                case "AddMonths": return AddDate(args, "months");
-                case "AddDays": return AddDate(args, "days");
-                case "AddHours": return AddDate(args, "hours");
-                case "AddMinutes": return AddDate(args, "minutes");
-                case "AddSeconds": return AddDate(args, "seconds");
-                case "DiffDays": return "CAST(julianday(" + args[1] + ") - julianday(" + args[0] + ") AS INTEGER)";
                 default:
                     throw new NotSupportedException("SQL Server Compact stand-in: function " + e.Function.Name);
             }
-        }
-
-        private static string AddDate(List<string> args, string unit)
-        {
-            return "strftime(" + DateFormat + ", " + args[0] + ", (" + args[1] + ") || ' " + unit + "')";
-        }
-
-        private static string EscapeLike(string value)
-        {
-            return "replace(replace(replace(" + value + ", '~', '~~'), '%', '~%'), '_', '~_')";
         }
 
         private static string Constant(object value)
