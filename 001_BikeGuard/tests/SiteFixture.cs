@@ -17,16 +17,14 @@ namespace BikeGuard.Tests
     {
         public const string Url = "http://127.0.0.1:18080/";
         private static readonly string Database = Path.Combine(TestDatabase.SiteDir, "App_Data/bikes.sdf");
+        private static readonly string[] DatabaseFiles = { Database, Database + "-wal", Database + "-shm" };
         private readonly Process m_site;
-        private readonly string m_kept;
+        private readonly string m_kept = "." + DateTime.Now.Ticks + ".bak";
 
         public SiteFixture()
         {
-            if (File.Exists(Database))
-            {
-                m_kept = Database + "." + DateTime.Now.Ticks + ".bak";
-                File.Move(Database, m_kept);
-            }
+            foreach (var file in DatabaseFiles.Where(File.Exists))
+                File.Move(file, file + m_kept);
             var start = new ProcessStartInfo("bash", Path.Combine(TestDatabase.SiteDir, "../../hosting/start.sh")) { UseShellExecute = false, RedirectStandardOutput = true };
             start.EnvironmentVariables["PORT"] = "18080";
             start.EnvironmentVariables["FCGI_PORT"] = "19000";
@@ -52,9 +50,12 @@ namespace BikeGuard.Tests
         {
             Process.Start("kill", "-TERM " + m_site.Id).WaitForExit();
             m_site.WaitForExit(30000);
-            File.Delete(Database);
-            if (m_kept != null)
-                File.Move(m_kept, Database);
+            foreach (var file in DatabaseFiles)
+            {
+                File.Delete(file);
+                if (File.Exists(file + m_kept))
+                    File.Move(file + m_kept, file);
+            }
         }
     }
 
