@@ -51,6 +51,7 @@ namespace BikeGuard
             var file = dataSource.Replace("|DataDirectory|", AppDomain.CurrentDomain.GetData("DataDirectory") + "/");
             if (!File.Exists(file))
             {
+                new SqlCeEngine(connString).CreateDatabase();
                 using (var conn = new SqlCeConnection(connString))
                 {
                     conn.Open();

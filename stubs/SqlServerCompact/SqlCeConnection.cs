@@ -11,7 +11,8 @@ namespace System.Data.SqlServerCe
 
         public SqlCeConnection(string connectionString)
         {
-            m_connection = new SQLiteConnection(connectionString);
+            // as SQL Server Compact, a connection opens only a database that exists (SqlCeEngine creates one)
+            m_connection = new SQLiteConnection(new SQLiteConnectionStringBuilder(connectionString) { FailIfMissing = true }.ConnectionString);
         }
 
         public ConnectionState State
@@ -37,6 +38,25 @@ namespace System.Data.SqlServerCe
         public void Dispose()
         {
             m_connection.Dispose();
+        }
+    }
+
+    public class SqlCeEngine
+    {
+        private readonly string m_connectionString;
+
+        public SqlCeEngine(string connectionString)
+        {
+            m_connectionString = connectionString;
+        }
+
+        /// <summary>
+        /// Creates the empty database file the connection string names
+        /// </summary>
+        public void CreateDatabase()
+        {
+            using (var connection = new SQLiteConnection(m_connectionString))
+                connection.Open();
         }
     }
 
