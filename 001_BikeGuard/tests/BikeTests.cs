@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -75,6 +76,9 @@ namespace BikeGuard.Tests
             var photo = bike.LoadPhotos().Single();
             using (var image = Helper.byteArrayToImage(photo.Data))
                 Assert.Equal(new Size(800, 600), image.Size);
+            // photos added to a bike that has some take the next indexes
+            bike.Save(new List<byte[]> { Picture(40, 30) });
+            Assert.Equal(new[] { "0", "1" }, bike.GetPhotoIndexesDict().Keys.OrderBy(p => p));
 
             var print = Bikes.BikeDetailPrint.GetByID(saved.ID.Value);
             Assert.Equal("Author", print.ManufacturerName);

@@ -796,7 +796,7 @@ namespace BikeGuard.Models.Bikes
 			{
 				if (photos != null && photos.Count > 0)
 				{
-					int index = 0;
+					int index = data.Photos.Select(p => int.Parse(p.Index) + 1).DefaultIfEmpty(0).Max();
 					foreach (var item in photos)
 					{
 						Database.Photos photo = new Database.Photos();
