@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
@@ -149,7 +150,7 @@ namespace BikeGuard.Core
             }
         }
 
-        private Dictionary<string, string> m_data = new Dictionary<string, string>();
+        private IDictionary<string, string> m_data = new ConcurrentDictionary<string, string>();
 
         /// <summary>
         /// Vrati hodnotu nastaveni, pokud je false, neni hodnota neplatna (null pokud neni takovy parametr)
@@ -412,11 +413,11 @@ namespace BikeGuard.Core
                             );
                         lock (lockObject)
                         {
-                            m_data.Add("PhotoStroragePath", path);
+                            m_data["PhotoStroragePath"] = path;
                         }
                     }
                     else
-                        m_data.Add("PhotoStroragePath", "Database");
+                        m_data["PhotoStroragePath"] = "Database";
 
                 return m_data["PhotoStroragePath"];
             }
