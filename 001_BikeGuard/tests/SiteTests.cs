@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -62,6 +63,10 @@ namespace BikeGuard.Tests
             Assert.Matches("<td>Mountain bike</td><td>[1-9]", body);
             Assert.Matches("<td>" + DateTime.Now.ToString("MMM.yyyy") + "</td><td>[1-9]", body);
             Assert.Contains("Svoboda Petr", body);
+
+            // a start later in its month than the end still counts the end's month
+            var months = Models.Bikes.Bikes.GetStatistikaRegistrace(new DateTime(2025, 1, 31), new DateTime(2025, 3, 15));
+            Assert.Equal(new DateTime(2025, 3, 1).ToString("MMM.yyyy"), months.Last()[0]);
         }
 
         [Fact]

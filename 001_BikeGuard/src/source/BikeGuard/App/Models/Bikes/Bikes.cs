@@ -407,6 +407,7 @@ namespace BikeGuard.Models.Bikes
 							.GroupBy(p => p.RegDate.ToString("MMM.yyyy"))
 							.Select(g => new { Suma = g.Count(), Date = g.Key });
 				var results = new List<object[]>();
+				dtFrom = new DateTime(dtFrom.Year, dtFrom.Month, 1);
 				while (dtFrom <= dtTo.Value)
 				{
 					var dt = dtFrom.ToString("MMM.yyyy");
