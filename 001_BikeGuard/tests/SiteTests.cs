@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -86,10 +87,20 @@ namespace BikeGuard.Tests
             {
                 var res = client.Post("Home/RemindPass", "UserName", name);
                 Assert.EndsWith("/Home/RemindPassSuccess", res.Location);
-                Assert.Contains(string.Format(ViewRes.Texts.SendRemindPassSuccessInfoToUser, name + "@example.cz"), client.Get("Home/RemindPassSuccess").Body);
+                Assert.Contains(ViewRes.Texts.RemindPassConfirmInfo, client.Get("Home/RemindPassSuccess").Body);
 
+                // the password stays until the request is confirmed from the mailed link
                 var mail = smtp.WaitForMessage();
                 Assert.Contains("RCPT TO:<" + name + "@example.cz>", mail);
+                Assert.Equal(302, client.Post("Home/RemindPass", "UserName", name, "token", "forged").Status);
+                new SiteClient().LogOn(name, "Strong#Pass1");
+                var link = Regex.Match(MailBody(mail), Regex.Escape(SiteFixture.Url) + @"(\S+)").Groups[1].Value;
+                var token = Regex.Match(client.Get(link).Body, "name=\"token\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+                smtp.Messages.Clear();
+                client.Post("Home/RemindPass", "UserName", name, "token", WebUtility.HtmlDecode(token));
+                Assert.Contains(string.Format(ViewRes.Texts.SendRemindPassSuccessInfoToUser, name + "@example.cz"), client.Get("Home/RemindPassSuccess").Body);
+
+                mail = smtp.WaitForMessage();
                 // the text ends with a full stop, which generated passwords never hold
                 var password = Regex.Match(MailBody(mail), @"Password: ([^\s.]+)").Groups[1].Value;
                 new SiteClient().LogOn(name, password);

@@ -80,7 +80,7 @@ namespace BikeGuard.Controllers
         }
 
         [HttpPost]
-        public ActionResult RemindPass(string UserName)
+        public ActionResult RemindPass(string UserName, string token)
         {
             if (Helper.User.IsLogged)
                 return Redirect("~/");
@@ -92,10 +92,16 @@ namespace BikeGuard.Controllers
             if (u == null)
                 return View();
 
-            var pass = PassGenerator.GetPassword();
-            Models.Accounts.Users.UserEdit.ChangePassword(u.ID, pass, false);
-            var text = string.Format(ViewRes.Texts.RemindPass_MailBody, UserName, pass);
-            Log.WriteInfo(string.Format(ViewRes.Texts.RemindPass_MailBody, UserName, "******"));
+            // nove heslo az z odkazu, ktery dostal uzivatel mailem
+            var confirmed = token == u.RemindToken;
+            var text = string.Format(ViewRes.Texts.RemindPass_ConfirmMailBody, UserName, Url.Action("RemindPass", "Home", new { UserName, token = u.RemindToken }, Request.Url.Scheme));
+            if (confirmed)
+            {
+                var pass = PassGenerator.GetPassword();
+                Models.Accounts.Users.UserEdit.ChangePassword(u.ID, pass, false);
+                text = string.Format(ViewRes.Texts.RemindPass_MailBody, UserName, pass);
+                Log.WriteInfo(string.Format(ViewRes.Texts.RemindPass_MailBody, UserName, "******"));
+            }
             using (var m = new MailMessage())
             {
                 if(!string.IsNullOrEmpty(u.Email))
@@ -106,7 +112,9 @@ namespace BikeGuard.Controllers
                 try
                 {
                     Mailer.SendMail(m);
-                    if(string.IsNullOrEmpty(u.Email))
+                    if (!confirmed)
+                        TempData["RemindPassResult"] = ViewRes.Texts.RemindPassConfirmInfo;
+                    else if(string.IsNullOrEmpty(u.Email))
                         TempData["RemindPassResult"] = ViewRes.Texts.SendRemindPassSuccessInfo;
                     else
                         TempData["RemindPassResult"] = string.Format(ViewRes.Texts.SendRemindPassSuccessInfoToUser, u.Email);

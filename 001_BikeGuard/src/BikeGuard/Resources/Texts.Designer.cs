@@ -3005,6 +3005,24 @@ namespace ViewRes {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to A new password for Bike Guard user {0} was requested. Your password stays the same unless you open {1} and confirm the request there..
+        /// </summary>
+        public static string RemindPass_ConfirmMailBody {
+            get {
+                return ResourceManager.GetString("RemindPass_ConfirmMailBody", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A link to confirm the new password was sent to the registered email. The password changes only after the request is confirmed there..
+        /// </summary>
+        public static string RemindPassConfirmInfo {
+            get {
+                return ResourceManager.GetString("RemindPassConfirmInfo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Your new login information to Bike Guard is Username: {0} Password: {1}..
         /// </summary>
         public static string RemindPass_MailBody {

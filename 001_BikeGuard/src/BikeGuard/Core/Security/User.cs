@@ -23,6 +23,10 @@ namespace BikeGuard.Core.Security
         public bool IsAdmin { get; private set; }
         public string Email { get; private set; }
         public bool IsLogged { get; private set; }
+        /// <summary>
+        /// Potvrzeni zadosti o nove heslo (odkaz v mailu), plati do zmeny hesla
+        /// </summary>
+        public string RemindToken { get; private set; }
 
         public bool LogOn()
         {
@@ -74,6 +78,7 @@ namespace BikeGuard.Core.Security
                     return null;
                 var user = new User();
                 user.Fill(data);
+                user.RemindToken = GetCryptPassword(data.IDUser + ":" + data.Password);
                 return user;
             }
         }
