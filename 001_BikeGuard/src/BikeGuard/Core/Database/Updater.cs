@@ -117,7 +117,7 @@ namespace BikeGuard.Core.Database
             {
                 if (this.m_version < 0)
                 {
-                    object obj = this.ExecScalar(String.Format("SELECT value FROM Settings WHERE [Key] = '{0}' ", "db_version"));
+                    object obj = this.ExecScalar(String.Format("SELECT value FROM Settings WHERE [Key] = '{0}' ", Setting.Keys.DB_VERSION));
                     this.m_version = (obj == null) ? 0 : Convert.ToInt32(obj);
                 }
                 return this.m_version;
@@ -164,9 +164,9 @@ namespace BikeGuard.Core.Database
         private void SaveVersion(int ver)
         {
             if (this.Version == 0) // Если версия в БД не записана, то вставляем
-                ExecSql(String.Format("INSERT INTO Settings([Key],Value) VALUES('{0}',{1})", "db_version", ver));
+                ExecSql(String.Format("INSERT INTO Settings([Key],Value) VALUES('{0}',{1})", Setting.Keys.DB_VERSION, ver));
             else // иначе обновляем
-                ExecSql(String.Format("UPDATE Settings SET Value = {0} WHERE [Key] = '{1}'", ver, "db_version"));
+                ExecSql(String.Format("UPDATE Settings SET Value = {0} WHERE [Key] = '{1}'", ver, Setting.Keys.DB_VERSION));
             this.m_version = ver;
             Helper.Settings.VersionDb = ver;
         }
@@ -174,8 +174,7 @@ namespace BikeGuard.Core.Database
         //Обновляет БД из sql скрипта
         private void UpdateFromSql(string sqlCommands)
         {
-            var splitArray = "/*GO*/";
-            string[] arrSql = sqlCommands.Split(new string[] { splitArray }, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrSql = sqlCommands.Split(new string[] { "/*GO*/" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string sql in arrSql)
             {
                 try
