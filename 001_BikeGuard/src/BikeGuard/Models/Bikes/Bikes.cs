@@ -378,10 +378,10 @@ namespace BikeGuard.Models.Bikes
 		{
 			using (var db = Helper.GetModel())
 			{
-				var query2 = db.Bikes.GroupBy(p => p.BikeTypes.NameType)
+				var query = db.Bikes.GroupBy(p => p.BikeTypes.NameType)
 					.Select(g => new { Suma = g.Count(), Name = g.Key }).OrderByDescending(p => p.Suma).Take(8);
 				var d = new Dictionary<string, int>();
-				foreach (var item in query2)
+				foreach (var item in query)
 					d.Add(item.Name, item.Suma);
 
 				return d;

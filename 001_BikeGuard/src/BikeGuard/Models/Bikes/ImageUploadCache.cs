@@ -41,9 +41,6 @@ namespace BikeGuard.Models.Bikes
 
         public void Clear(string guid)
         {
-            foreach (var idx in this[guid].GetIndexes())
-            {
-            }
             Items.Remove(guid);
         }
 
@@ -89,11 +86,11 @@ namespace BikeGuard.Models.Bikes
             public void SetImage(string index, HttpPostedFileBase data)
             {
                 data.InputStream.Position = 0;
-                var b = new byte[data.InputStream.Length];
-                data.InputStream.Read(b, 0, b.Length);
+                var buffer = new byte[data.InputStream.Length];
+                data.InputStream.Read(buffer, 0, buffer.Length);
 
-                var ww = new WebImage(b);
-                var image = ww.Resize(Core.Setting.Instance.ImgWidth, Core.Setting.Instance.ImgHeight, true, false).GetBytes();
+                var webImage = new WebImage(buffer);
+                var image = webImage.Resize(Core.Setting.Instance.ImgWidth, Core.Setting.Instance.ImgHeight, true, false).GetBytes();
 
                 if (!Images.Any(p => p.Index == index))
                     Images.Add(new Img { Index = index, ContentType = data.ContentType, Buffer = image, Deleted = false });

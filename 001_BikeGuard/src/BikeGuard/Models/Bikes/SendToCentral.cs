@@ -73,7 +73,7 @@ namespace BikeGuard.Models.Bikes
             using (var db = Helper.GetModel())
             {
                 var bikes = db.Bikes.Where(p => MarksID.Contains(p.IDBike)); // zjistime data o vozikoch
-                var cnt = new BikeGuard.Core.Mivirix.Connector();
+                var conn = new BikeGuard.Core.Mivirix.Connector();
                 foreach ( var bike in bikes) // projedeme je a posleme na server
                 {
                     var regSubj = new RegSubjectSave
@@ -115,7 +115,7 @@ namespace BikeGuard.Models.Bikes
                     Bikes.StateCentralTypes newState = Bikes.StateCentralTypes.NoSync;
                     try
                     {
-                        cnt.SaveBike(regSubj);
+                        conn.SaveBike(regSubj);
                         newState = Bikes.StateCentralTypes.SyncOk;
                     }
                     catch (Exception ex)
