@@ -195,7 +195,9 @@ namespace BikeGuard.Tests
         public void Service_ServesScriptsAndLogo()
         {
             var client = new SiteClient();
-            Assert.Contains("window.configJS = {\"url\":\"http://127.0.0.1:18080/\"", client.Get("Service/SettingJS").Body);
+            var setting = client.Get("Service/SettingJS");
+            Assert.Contains("window.configJS = {\"url\":\"http://127.0.0.1:18080/\"", setting.Body);
+            Assert.Equal(304, client.Get("Service/SettingJS", setting.LastModified).Status);
             var translate = client.Get("Service/Translate");
             Assert.Contains("\"btn_cancel\":\"Cancel\"", translate.Body);
             Assert.Equal(304, client.Get("Service/Translate", translate.LastModified).Status);

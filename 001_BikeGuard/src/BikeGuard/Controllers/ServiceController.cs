@@ -12,6 +12,8 @@ namespace BikeGuard.Controllers
 {
     public class ServiceController : BaseController
     {
+        private static readonly object settingFileLock = new object();
+
         public FileResult SettingJS()
         {
             var d = Server.MapPath("~/App_Data/setting.js");
@@ -30,10 +32,11 @@ namespace BikeGuard.Controllers
             var json = new JavaScriptSerializer();
             var settStr = "window.configJS = " + json.Serialize(cfg) + ";";
             var buff = new UTF8Encoding().GetBytes(settStr);
-            System.IO.File.WriteAllBytes(d, buff);
+            lock (settingFileLock)
+                System.IO.File.WriteAllBytes(d, buff);
             Response.Cache.SetCacheability(HttpCacheability.Public);
-            Response.Cache.SetLastModified(System.IO.File.GetLastWriteTimeUtc(d));
-            return File(d, "application/x-javascript", Path.GetFileName(d));
+            Response.Cache.SetLastModified(Helper.GetAppDate());
+            return File(buff, "application/x-javascript", Path.GetFileName(d));
         }
 
         [HttpGet]
