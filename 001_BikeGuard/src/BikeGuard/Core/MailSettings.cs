@@ -49,7 +49,7 @@ namespace BikeGuard.Core
             MailFrom = appSettings["MailFrom"];
             MailFromError = appSettings["MailFromError"];
             DebugMails = appSettings["MailDebugRecipients"].Split(new char[]{',', ';'});
-            ErrRecipientsMails = appSettings["MailDebugRecipients"].Split(new char[] { ',', ';' });
+            ErrRecipientsMails = appSettings["MailErrorRecipients"].Split(new char[] { ',', ';' });
         }
 
         public IEnumerable<string> DebugMails { get; set; }
