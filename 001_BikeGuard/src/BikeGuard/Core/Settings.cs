@@ -70,7 +70,7 @@ namespace BikeGuard.Core
         {
             get
             {
-                lock (HttpContext.Current)
+                lock (instanceLock)
                 {
                     if (HttpContext.Current.Cache["settings"] == null)
                         HttpContext.Current.Cache["settings"] = new Setting();
@@ -109,6 +109,7 @@ namespace BikeGuard.Core
         }
         
         private object lockObject = new object();
+        private static readonly object instanceLock = new object();
 
         /// <summary>
         /// Metoda provede zmenu hodnoty v nastaveni
