@@ -26,6 +26,7 @@ namespace BikeGuard.Tests
             var unused = new AvailableCodeTypes().Data.Single(p => p.CodeMicro == "MC-X");
             AvailableCodeType.Delete(unused.ID.Value);
             Assert.Null(AvailableCodeType.GetByID(unused.ID.Value));
+            Assert.Throws<ExceptionValidate>(() => unused.Save());
         }
 
         [Fact]

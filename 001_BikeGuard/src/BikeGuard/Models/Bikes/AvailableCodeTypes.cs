@@ -113,6 +113,8 @@ namespace BikeGuard.Models.Bikes
                 if (this.ID != null)
                 {
                     data = db.AvailableCodeTypes.SingleOrDefault(p => p.IDAvailableCodeType == this.ID.Value);
+                    if (data == null)
+                        throw new BikeGuard.Core.ExceptionValidate(ViewRes.Texts.error_not_found_record);
                 }
                 else
                 {
