@@ -96,10 +96,14 @@ namespace BikeGuard.Tests
 
             var bike = Bikes.BikeDetail.GetByID(saved.ID.Value);
             bike.Color = "blue";
+            bike.OwnerBike.IsFirm = true;
+            bike.OwnerBike.FirmName = "Velo Firma";
             bike.ImgManager = Helper.Container.Resolve<IImageManager>();
             bike.Save();
             var edited = Bikes.GetByID(saved.ID.Value);
             Assert.Equal("blue", edited.Color);
+            Assert.Equal("Velo Firma", Bikes.BikeDetail.GetByID(saved.ID.Value).Majitel);
+            Assert.Equal("Velo Firma", Bikes.BikeDetailPrint.GetByID(saved.ID.Value).Majitel);
             Assert.Equal(Bikes.StateCentralTypes.NoSync, edited.StateCentral);
 
             Assert.Throws<ApplicationException>(() => NewBike("F1", "Novak", "OP2"));

@@ -363,7 +363,7 @@ namespace BikeGuard.Models.Bikes
 						result.m_ownerBike.Email = item.Email;
 						result.m_ownerBike.Zip = item.Zip;
 
-						result.Majitel = item.Surname + " " + item.Name;
+						result.Majitel = item.IsFirm ? item.FirmName : item.Surname + " " + item.Name;
 						result.Registroval = item.SurnameUser + " " + item.NameUser;
 						result.Type = item.NameType;
 
@@ -616,7 +616,7 @@ namespace BikeGuard.Models.Bikes
 						result.m_ownerBike.Zip = item.Zip;
 						result.m_ownerBike.IDCountry = item.Country;
 
-						result.Majitel = item.Surname + " " + item.Name;
+						result.Majitel = item.IsFirm ? item.FirmName : item.Surname + " " + item.Name;
 						result.Registroval = item.SurnameUser + " " + item.NameUser;
 						result.Type = item.NameType;
 
