@@ -185,6 +185,11 @@ namespace BikeGuard.Tests
             photo.Resize(200, 200);
             using (var image = Helper.byteArrayToImage(photo.Data))
                 Assert.Equal(new Size(200, 100), image.Size);
+            // a smaller photo is not enlarged
+            photo = new Photo { Data = Picture(40, 30) };
+            photo.Resize(200, 200);
+            using (var image = Helper.byteArrayToImage(photo.Data))
+                Assert.Equal(new Size(40, 30), image.Size);
         }
     }
 }

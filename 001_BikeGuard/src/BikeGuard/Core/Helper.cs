@@ -102,7 +102,7 @@ namespace BikeGuard.Core
         /// </summary>
         public static Image ScaleImage(Image image, int maxWidth, int maxHeight)
         {
-            var ratio = Math.Min((double)maxWidth / image.Width, (double)maxHeight / image.Height);
+            var ratio = Math.Min(1, Math.Min((double)maxWidth / image.Width, (double)maxHeight / image.Height));
             var width = Math.Max(1, (int)(image.Width * ratio));
             var height = Math.Max(1, (int)(image.Height * ratio));
             var result = new Bitmap(width, height);
