@@ -65,6 +65,12 @@ namespace BikeGuard.Tests
             list = new Users { Order = "UserName", OrderDir = OrderDirs.desc, SpeedFiltr = "bob", Length = 10 };
             Assert.Equal(new[] { "bobby", "bob" }, list.Data.Select(p => p.UserName));
             Assert.Equal(2, list.CountData);
+
+            // full name: surname, then name
+            foreach (var name in new[] { "Zdenek", "Adam" })
+                new Users.UserEdit { UserName = name, Name = name, Surname = "Sorter", Email = name + "@example.cz", Password = "Strong#Pass1", Active = true }.Save();
+            list = new Users { Order = "Fullname", OrderDir = OrderDirs.asc, SpeedFiltr = "Sorter", Length = 10 };
+            Assert.Equal(new[] { "Adam", "Zdenek" }, list.Data.Select(p => p.UserName));
         }
 
         [Fact]

@@ -55,7 +55,7 @@ namespace BikeGuard.Models.Accounts
                                 query = query.OrderByDescending(p => p.SurnameUser);
                                 break;
                             case "Fullname":
-                                query = IsSortAsc ? query.OrderBy(p => p.NameUser).OrderBy(p => p.SurnameUser) : query.OrderByDescending(p => p.NameUser).OrderByDescending(p => p.SurnameUser);
+                                query = IsSortAsc ? query.OrderBy(p => p.SurnameUser).ThenBy(p => p.NameUser) : query.OrderByDescending(p => p.SurnameUser).ThenByDescending(p => p.NameUser);
                                 break;
                             case "UserName":
                                 query = IsSortAsc ? query.OrderBy(p => p.UserName) : query.OrderByDescending(p => p.UserName);
