@@ -38,12 +38,9 @@ namespace BikeGuard.Tests
             using (var smtp = new SmtpListener(2526))
             {
                 // error recipients of their own, apart from the debug recipients
-                var appSettings = System.Configuration.ConfigurationManager.AppSettings;
-                var kept = appSettings["MailErrorRecipients"];
-                typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(appSettings, false);
-                appSettings["MailErrorRecipients"] = "errors@localhost";
+                var kept = TestDatabase.SetAppSetting("MailErrorRecipients", "errors@localhost");
                 var mailer = new Mailer(new MailSettings { SmtpPort = (short)smtp.Port });
-                appSettings["MailErrorRecipients"] = kept;
+                TestDatabase.SetAppSetting("MailErrorRecipients", kept);
                 Assert.True(mailer.SendMailError("Import failed", new InvalidOperationException("disk full")));
                 var mail = smtp.WaitForMessage();
                 Assert.Contains("RCPT TO:<errors@localhost>", mail);

@@ -66,13 +66,23 @@ namespace BikeGuard.Tests
         {
             if (dir == "")
                 dir = Path.Combine((string)AppDomain.CurrentDomain.GetData("DataDirectory"), "photos");
-            var settings = System.Configuration.ConfigurationManager.AppSettings;
-            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(settings, false);
-            settings["PhotoStorage"] = dir;
-            if (dir == null)
-                settings.Remove("PhotoStorage");
+            SetAppSetting("PhotoStorage", dir);
             HttpRuntime.Cache.Remove("settings");
             return dir;
+        }
+
+        /// <summary>
+        /// Sets an appSettings value of the site's Web.config for this process (null removes it); returns the value it had
+        /// </summary>
+        public static string SetAppSetting(string key, string value)
+        {
+            var settings = System.Configuration.ConfigurationManager.AppSettings;
+            var kept = settings[key];
+            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(settings, false);
+            settings[key] = value;
+            if (value == null)
+                settings.Remove(key);
+            return kept;
         }
 
         public static User LogOnAdmin()
